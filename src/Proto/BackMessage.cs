@@ -2,7 +2,6 @@
 #region Designer generated code
 
 using pb = global::Google.ProtocolBuffers;
-using pbc = global::Google.ProtocolBuffers.Collections;
 using pbd = global::Google.ProtocolBuffers.Descriptors;
 using scg = global::System.Collections.Generic;
 namespace Proto {
@@ -55,6 +54,65 @@ namespace Proto {
   #endregion
 
 }
+
+  #region Messages
+  [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+  public sealed partial class BackMessage : pb::IMessageLite {
+    private static readonly BackMessage defaultInstance = new BackMessage();
+    public static BackMessage DefaultInstance {
+      get { return defaultInstance; }
+    }
+
+    public const int ContentFieldNumber = 1;
+    private string content_ = "";
+    public string Content {
+      get { return content_; }
+    }
+
+    public void WriteTo(pb::CodedOutputStream output) {
+      output.WriteString(ContentFieldNumber, Content);
+    }
+
+    public static BackMessage ParseFrom(byte[] data) {
+      return CreateBuilder().MergeFrom(pb::CodedInputStream.CreateInstance(data)).Build();
+    }
+
+    public static Builder CreateBuilder() {
+      return new Builder();
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    public sealed partial class Builder {
+      private BackMessage result = new BackMessage();
+
+      public Builder MergeFrom(pb::CodedInputStream input) {
+        uint tag;
+        while (input.ReadTag(out tag)) {
+          switch (tag) {
+            case 10: {
+              result.content_ = input.ReadString();
+              break;
+            }
+            default: {
+              input.SkipField();
+              break;
+            }
+          }
+        }
+        return this;
+      }
+
+      public Builder SetContent(string value) {
+        result.content_ = value;
+        return this;
+      }
+
+      public BackMessage Build() {
+        return result;
+      }
+    }
+  }
+  #endregion
 
 #pragma warning restore 1591, 0612, 3021
 #endregion Designer generated code
