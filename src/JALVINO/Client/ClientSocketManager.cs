@@ -127,8 +127,9 @@ namespace JALVINO.Client
                             {
                                 SocketLogger.Info(ClientName + "开始尝试重连");
                                 // The socket connect is only attempted when the container reports
-                                // the server online. Otherwise the loop waits for the next round.
-                                if (this._servicesContainer.CheckServerOnline())
+                                // the server online, and not once Dispose has set stopClient during
+                                // the wait. Otherwise the loop waits for the next round.
+                                if (!stopClient && this._servicesContainer.CheckServerOnline())
                                 {
                                     connected = _client.Connect(IPAddress.Parse(serverIp), port);
                                     if (connected)
