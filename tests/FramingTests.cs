@@ -44,6 +44,8 @@ namespace JALVINO.Client.Tests
 
             Assert.Null(Filter(call.Take(call.Length - 1).ToArray(), out rest));
             Assert.Equal(0, rest);
+            // Cut inside the length prefix.
+            Assert.Null(Filter(call.Take(1).ToArray(), out rest));
 
             ProtobufPackageInfo package = Filter(beat.Concat(call).ToArray(), out rest);
             Assert.Equal(DefeatMessage.Types.Type.HeartBeat, package.Type);

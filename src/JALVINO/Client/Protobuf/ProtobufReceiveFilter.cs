@@ -1,6 +1,7 @@
 using Google.ProtocolBuffers;
 using SuperSocket.ProtoBase;
 using System;
+using System.Linq;
 
 namespace JALVINO.Client.Protobuf
 {
@@ -14,6 +15,10 @@ namespace JALVINO.Client.Protobuf
             rest = 0;
             BufferStream stream = new BufferStream();
             stream.Initialize(data);
+            // While every byte so far has the varint continuation bit, the length prefix is still
+            // incomplete and there is no package yet.
+            if (stream.ToArray().All(b => b >= 0x80))
+                return null;
             CodedInputStream _input = CodedInputStream.CreateInstance(stream);
             int length = (int)_input.ReadRawVarint32();
             // A zero or negative length yields no package.
