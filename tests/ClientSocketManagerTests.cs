@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -183,6 +184,25 @@ namespace JALVINO.Client.Tests
             StartServer(15107);
 
             Assert.Null(WaitFor("gone online", 3));
+        }
+
+        [Fact]
+        public void AppStoppedWhileTheServerIsDownExitsAtOnce()
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "Example.exe 127.0.0.1 15108 down")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            using (Process example = Process.Start(start))
+            {
+                // The round after 1 s fails and the next one waits 6 s.
+                Thread.Sleep(3000);
+                example.StandardInput.WriteLine();
+                Assert.True(example.WaitForExit(2000));
+            }
         }
 
         [Fact]

@@ -120,7 +120,8 @@ namespace JALVINO.Client
                         reConnectTimeOut = 1;
                         while (!connected && !stopClient)
                         {
-                            Thread.Sleep(reConnectTimeOut * 1000);
+                            // Dispose sets stopWait, which ends the wait at once.
+                            stopWait.WaitOne(reConnectTimeOut * 1000);
                             reConnectTimeOut = reConnectTimeOut + 5;
 
                             try
@@ -160,6 +161,7 @@ namespace JALVINO.Client
         private bool onConnecting = false;
         object LOCK_ITEM = new object();
         private int reConnectTimeOut = 5;
+        private ManualResetEvent stopWait = new ManualResetEvent(false);
         void _client_ClientDisConnected(object sender, EventArgs e)
         {
             Online = false;
@@ -263,6 +265,7 @@ namespace JALVINO.Client
             // The flag is set before disposing so a disconnect raised by Dispose does not keep a
             // reconnect loop running.
             stopClient = true;
+            stopWait.Set();
             _client.Dispose();
         }
 
