@@ -17,7 +17,7 @@ namespace JALVINO.Client.Protobuf
             stream.Initialize(data);
             // While every byte so far has the varint continuation bit, the length prefix is still
             // incomplete and there is no package yet.
-            if (stream.ToArray().All(b => b >= 0x80))
+            if (data.SelectMany(bytes => bytes).All(b => b >= 0x80))
                 return null;
             CodedInputStream _input = CodedInputStream.CreateInstance(stream);
             int length = (int)_input.ReadRawVarint32();
