@@ -105,7 +105,7 @@ namespace JALVINO.Client
         }
         private void TryConnect()
         {
-            bool connected = false; ;
+            bool connected = false;
             // The outer check lets an extra caller return without waiting on the lock. The inner
             // check under the lock keeps it to one retry loop at a time.
             if (!onConnecting)
