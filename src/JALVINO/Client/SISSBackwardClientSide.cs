@@ -185,9 +185,9 @@ namespace JALVINO.Client
                         }
                         break;
                     case DefeatMessage.Types.Type.Ban:
-                        string info1 = info.Body.CallMessage.Content;
-                        SocketLogger.Error(ClientName+ "因为有新的客户端用相同的账号信息登录，服务器将当前客户端踢下线，新客户端IP：" + info1);
-                        if (ClientBanned!= null) ClientBanned(this,new BanEventArgs(info1));
+                        string newClientIp = info.Body.CallMessage.Content;
+                        SocketLogger.Error(ClientName+ "因为有新的客户端用相同的账号信息登录，服务器将当前客户端踢下线，新客户端IP：" + newClientIp);
+                        if (ClientBanned!= null) ClientBanned(this,new BanEventArgs(newClientIp));
                         // Disposes this client after raising ClientBanned, which ends the
                         // heartbeat loop and closes the socket.
                         Dispose();
@@ -195,18 +195,18 @@ namespace JALVINO.Client
                 }
             }));
             IPEndPoint endpoint = new IPEndPoint(ip, port);
-            bool flag = false;
+            bool connected = false;
             try
             {
                 // Blocks until the connect attempt finishes; an exception is logged and counted as
                 // failure.
-                flag = _sissClient.ConnectAsync(endpoint).Result;
+                connected = _sissClient.ConnectAsync(endpoint).Result;
             }
             catch (Exception ex)
             {
                 SocketLogger.Error(ClientName + "客户端端连接失败", ex);
             }
-            if (flag)
+            if (connected)
             {
                 // Only one heartbeat thread per instance; a later reconnect keeps the loop already
                 // running.
@@ -217,7 +217,7 @@ namespace JALVINO.Client
                     heartBeatThread.Start();
                 }
             }
-            return flag;
+            return connected;
         }
         /// <summary>
         /// 发送消息
