@@ -19,19 +19,19 @@ namespace JALVINO.Client.Protobuf
             // incomplete and there is no package yet.
             if (data.SelectMany(bytes => bytes).All(b => b >= 0x80))
                 return null;
-            CodedInputStream _input = CodedInputStream.CreateInstance(stream);
-            int length = (int)_input.ReadRawVarint32();
+            CodedInputStream input = CodedInputStream.CreateInstance(stream);
+            int length = (int)input.ReadRawVarint32();
             // A zero or negative length yields no package.
             if (length <= 0)
                 return null;
             int total = data.Total;
-            int start = length + (int)_input.Position;
+            int start = length + (int)input.Position;
             // Returns null until the whole body has arrived. Example: total 30, length 10, 1-byte
             // prefix gives start 11 and rest 19.
             if (total >= start)
             {
                 rest = total - start;
-                byte[] buffer = _input.ReadRawBytes(length);
+                byte[] buffer = input.ReadRawBytes(length);
                 DefeatMessage message = DefeatMessage.ParseFrom(buffer);
                 ProtobufPackageInfo info = new ProtobufPackageInfo(message.Type,message);
                 return info;
