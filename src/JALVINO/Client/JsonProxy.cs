@@ -39,9 +39,7 @@ namespace JALVINO.Client
                 throw new Exception("Newtonsoft.Json.dll文件缺失，无法加载点餐数据");
             }
             _newton = Assembly.LoadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Newtonsoft.Json.dll"));
-            IEnumerable<Type> types = _newton.GetTypes();
-            List<Type> tl = types.ToList();
-            _typeConvert = tl.Find(x => x.Name == "JsonConvert");
+            _typeConvert = _newton.GetTypes().FirstOrDefault(x => x.Name == "JsonConvert");
             if (_typeConvert == null)
             {
                 throw new Exception("无法加载JsonConvert，无法加载点餐数据");
@@ -90,8 +88,7 @@ namespace JALVINO.Client
                     }
                 }   
             }
-            T obj = (T)deserializeHandler.MakeGenericMethod(typeof(T)).Invoke(null, new object[] { value});
-            return obj;
+            return (T)deserializeHandler.MakeGenericMethod(typeof(T)).Invoke(null, new object[] { value});
         }
 
         /// <summary>
