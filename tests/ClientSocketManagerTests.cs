@@ -13,7 +13,7 @@ using Xunit;
 namespace JALVINO.Client.Tests
 {
     /// <summary>
-    /// Each job through ClientSocketManager against the stand-in server, on a port of its own.
+    /// Drives ClientSocketManager against the stand-in server, each test on a port of its own.
     /// </summary>
     public class ClientSocketManagerTests : IDisposable
     {
