@@ -13,12 +13,12 @@ namespace JALVINO.Client.Protobuf
         public ProtobufPackageInfo Filter(BufferList data, out int rest)
         {
             rest = 0;
-            BufferStream stream = new BufferStream();
-            stream.Initialize(data);
             // While every byte so far has the varint continuation bit, the length prefix is still
             // incomplete and there is no package yet.
             if (data.SelectMany(bytes => bytes).All(b => b >= 0x80))
                 return null;
+            BufferStream stream = new BufferStream();
+            stream.Initialize(data);
             CodedInputStream input = CodedInputStream.CreateInstance(stream);
             int length = (int)input.ReadRawVarint32();
             // A zero or negative length yields no package.
